@@ -1,0 +1,231 @@
+// Stand-in for the Unity engine (UnityEngine): objects and components in one scene, coroutines run
+// frame by frame on game time, and an AudioSource that keeps its position on that clock.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+
+namespace UnityEngine
+{
+    public enum HideFlags
+    {
+        None = 0,
+        HideAndDontSave = 61
+    }
+
+    public enum AudioType
+    {
+        MPEG = 13
+    }
+
+    public class Object
+    {
+        public string name { get; set; }
+
+        public HideFlags hideFlags { get; set; }
+
+        // The stand-in has one scene that is never unloaded, so every object already outlives it.
+        public static void DontDestroyOnLoad(Object target)
+        {
+        }
+
+        public static T[] FindObjectsOfType<T>() where T : Object
+        {
+            return GameObject.scene.Where(o => o.activeInHierarchy).SelectMany(o => o.components).OfType<T>().ToArray();
+        }
+    }
+
+    public class GameObject : Object
+    {
+        internal static readonly List<GameObject> scene = new List<GameObject>();
+        internal readonly List<Component> components = new List<Component>();
+
+        public GameObject(string name)
+        {
+            this.name = name;
+            scene.Add(this);
+        }
+
+        public bool activeInHierarchy { get; private set; } = true;
+
+        public void SetActive(bool value)
+        {
+            activeInHierarchy = value;
+        }
+
+        // Calls the component's Awake, as the engine does when a component is added.
+        public T AddComponent<T>() where T : Component, new()
+        {
+            var component = new T { gameObject = this, name = name };
+            components.Add(component);
+            typeof(T).GetMethod("Awake", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(component, null);
+            return component;
+        }
+    }
+
+    public class Component : Object
+    {
+        public GameObject gameObject { get; internal set; }
+
+        // The stand-in has no parent objects: the component's own object is searched.
+        public T GetComponentInParent<T>()
+        {
+            return gameObject.components.OfType<T>().FirstOrDefault();
+        }
+    }
+
+    public class MonoBehaviour : Component
+    {
+        public Coroutine StartCoroutine(IEnumerator routine)
+        {
+            return new Coroutine(routine);
+        }
+
+        public void StopCoroutine(Coroutine routine)
+        {
+            routine.Stop();
+        }
+    }
+
+    public class AsyncOperation
+    {
+        public bool isDone { get; internal set; }
+    }
+
+    public sealed class WaitWhile
+    {
+        internal readonly Func<bool> predicate;
+
+        public WaitWhile(Func<bool> predicate)
+        {
+            this.predicate = predicate;
+        }
+    }
+
+    public sealed class Coroutine
+    {
+        private static readonly List<Coroutine> running = new List<Coroutine>();
+        private readonly Stack<IEnumerator> routines = new Stack<IEnumerator>();
+        private object waitingFor;
+        private bool done;
+
+        // Runs at once up to the first yield, as the engine does.
+        internal Coroutine(IEnumerator routine)
+        {
+            routines.Push(routine);
+            running.Add(this);
+            Step();
+        }
+
+        internal void Stop()
+        {
+            done = true;
+            running.Remove(this);
+        }
+
+        // Runs up to the next yield; a yielded IEnumerator runs nested inside this coroutine.
+        private void Step()
+        {
+            while (!done)
+            {
+                if (!routines.Peek().MoveNext())
+                {
+                    routines.Pop();
+                    if (routines.Count == 0)
+                        Stop();
+                    continue;
+                }
+                waitingFor = routines.Peek().Current;
+                if (waitingFor is IEnumerator nested)
+                    routines.Push(nested);
+                else
+                    return;
+            }
+        }
+
+        private bool Ready()
+        {
+            switch (waitingFor)
+            {
+                case Coroutine other: return other.done;
+                case AsyncOperation operation: return operation.isDone;
+                case WaitWhile wait: return !wait.predicate();
+                default: return true;
+            }
+        }
+
+        internal static void RunFrame()
+        {
+            foreach (var coroutine in running.ToArray())
+            {
+                if (!coroutine.done && coroutine.Ready())
+                    coroutine.Step();
+            }
+        }
+    }
+
+    public static class Time
+    {
+        public static float time { get; private set; }
+
+        // Stand-in only: one frame of game time passes, and the coroutines whose wait is over resume.
+        public static void RunFrame(float deltaTime)
+        {
+            time += deltaTime;
+            Coroutine.RunFrame();
+        }
+    }
+
+    public class AudioClip : Object
+    {
+        public float length { get; internal set; }
+    }
+
+    public class AudioSource : Component
+    {
+        private float startedAt;
+        private float offset;
+        private bool started;
+        private bool paused;
+
+        public AudioClip clip { get; set; }
+
+        public float time => started ? Math.Min(offset + Time.time - startedAt, clip.length) : offset;
+
+        // Turns false by itself once the position reaches the clip's end.
+        public bool isPlaying => started && time < clip.length;
+
+        public void Play()
+        {
+            offset = 0f;
+            startedAt = Time.time;
+            started = clip != null;
+            paused = false;
+        }
+
+        public void Pause()
+        {
+            offset = time;
+            started = false;
+            paused = true;
+        }
+
+        // Resumes only a paused source.
+        public void UnPause()
+        {
+            if (!paused)
+                return;
+            startedAt = Time.time;
+            started = true;
+            paused = false;
+        }
+
+        public void Stop()
+        {
+            offset = 0f;
+            started = false;
+            paused = false;
+        }
+    }
+}
