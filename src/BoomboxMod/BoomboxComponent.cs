@@ -84,9 +84,9 @@ namespace BoomboxMod
                             return;
                         }
 
-                        // Set before the restart so the waiting PlayTrack, once its source stops,
-                        // does not chain a second next track on top of this one.
-                        wasSkipped = true;
+                        // Set before the restart, and only while a track plays, so the waiting PlayTrack,
+                        // once its source stops, does not chain a second next track on top of this one.
+                        wasSkipped |= audioSource.isPlaying;
 
                         // Stop any active track playback routine
                         if (activeTrackRoutine != null)
