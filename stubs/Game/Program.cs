@@ -40,7 +40,7 @@ while ((line = Console.ReadLine()) != null && line.Trim() != "quit")
             break;
         case "wait" when words.Length == 2 && float.TryParse(words[1], out var seconds):
             for (int frame = 0; frame < Math.Round(seconds / FrameSeconds); frame++)
-                Time.RunFrame(FrameSeconds);
+                Coroutine.RunFrame(FrameSeconds);
             break;
         default:
             Console.WriteLine("Commands: grab, use, skip, drop, wait N (seconds of game time), quit");

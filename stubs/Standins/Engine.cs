@@ -10,13 +10,12 @@ namespace UnityEngine
 {
     public enum HideFlags
     {
-        None = 0,
-        HideAndDontSave = 61
+        HideAndDontSave
     }
 
     public enum AudioType
     {
-        MPEG = 13
+        MPEG
     }
 
     public class Object
@@ -25,15 +24,13 @@ namespace UnityEngine
 
         public HideFlags hideFlags { get; set; }
 
-        // The stand-in has one scene that is never unloaded, so every object already outlives it.
+        // The stand-in's one scene is never unloaded.
         public static void DontDestroyOnLoad(Object target)
         {
         }
 
-        public static T[] FindObjectsOfType<T>() where T : Object
-        {
-            return GameObject.scene.Where(o => o.activeInHierarchy).SelectMany(o => o.components).OfType<T>().ToArray();
-        }
+        public static T[] FindObjectsOfType<T>() where T : Object =>
+            GameObject.scene.Where(o => o.activeInHierarchy).SelectMany(o => o.components).OfType<T>().ToArray();
     }
 
     public class GameObject : Object
@@ -49,10 +46,7 @@ namespace UnityEngine
 
         public bool activeInHierarchy { get; private set; } = true;
 
-        public void SetActive(bool value)
-        {
-            activeInHierarchy = value;
-        }
+        public void SetActive(bool value) => activeInHierarchy = value;
 
         // Calls the component's Awake, as the engine does when a component is added.
         public T AddComponent<T>() where T : Component, new()
@@ -69,23 +63,14 @@ namespace UnityEngine
         public GameObject gameObject { get; internal set; }
 
         // The stand-in has no parent objects: the component's own object is searched.
-        public T GetComponentInParent<T>()
-        {
-            return gameObject.components.OfType<T>().FirstOrDefault();
-        }
+        public T GetComponentInParent<T>() => gameObject.components.OfType<T>().FirstOrDefault();
     }
 
     public class MonoBehaviour : Component
     {
-        public Coroutine StartCoroutine(IEnumerator routine)
-        {
-            return new Coroutine(routine);
-        }
+        public Coroutine StartCoroutine(IEnumerator routine) => new Coroutine(routine);
 
-        public void StopCoroutine(Coroutine routine)
-        {
-            routine.Stop();
-        }
+        public void StopCoroutine(Coroutine routine) => routine.Stop();
     }
 
     public class AsyncOperation
@@ -155,8 +140,10 @@ namespace UnityEngine
             }
         }
 
-        internal static void RunFrame()
+        // Stand-in only: one frame of game time passes, and the coroutines whose wait is over resume.
+        public static void RunFrame(float deltaTime)
         {
+            Time.time += deltaTime;
             foreach (var coroutine in running.ToArray())
             {
                 if (!coroutine.done && coroutine.Ready())
@@ -167,14 +154,7 @@ namespace UnityEngine
 
     public static class Time
     {
-        public static float time { get; private set; }
-
-        // Stand-in only: one frame of game time passes, and the coroutines whose wait is over resume.
-        public static void RunFrame(float deltaTime)
-        {
-            time += deltaTime;
-            Coroutine.RunFrame();
-        }
+        public static float time { get; internal set; }
     }
 
     public class AudioClip : Object

@@ -10,7 +10,6 @@ namespace UnityEngine.Networking
     {
         public enum Result
         {
-            InProgress,
             Success,
             ConnectionError
         }
@@ -49,10 +48,7 @@ namespace UnityEngine.Networking
 
     public static class UnityWebRequestMultimedia
     {
-        public static UnityWebRequest GetAudioClip(string uri, AudioType audioType)
-        {
-            return new UnityWebRequest { uri = uri };
-        }
+        public static UnityWebRequest GetAudioClip(string uri, AudioType audioType) => new UnityWebRequest { uri = uri };
     }
 
     public static class DownloadHandlerAudioClip
