@@ -152,9 +152,10 @@ namespace UnityEngine
         }
     }
 
-    public static class Time
+    // The stand-in's game clock, which only RunFrame moves.
+    internal static class Time
     {
-        public static float time { get; internal set; }
+        internal static float time;
     }
 
     public class AudioClip : Object
