@@ -1,5 +1,5 @@
-// Stand-in for the game and its mod loader (BepInEx): loads the plug-in as the loader does, makes one
-// player and one boombox, and turns typed commands into the game's calls, one command a line.
+// Stand-in for the game and its loader (BepInEx): loads the plug-in, makes one player and one boombox,
+// and turns typed commands into the game's calls.
 using System;
 using System.Linq;
 using GameNetcodeStuff;

@@ -1,5 +1,5 @@
-// Stand-in for the mod loader (BepInEx): the plug-in attribute, the plug-in base class and its log,
-// which writes each message as one console line with its level and source.
+// Stand-in for the mod loader (BepInEx): plug-in attribute, base class and a log that writes console
+// lines.
 using System;
 using System.Reflection;
 using BepInEx.Logging;

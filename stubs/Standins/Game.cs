@@ -1,6 +1,5 @@
-// Stand-in for the game's own classes that the plug-in patches and reads: the grabbable item, the
-// boombox and the player with its item slots. The patched methods are kept from being inlined, so
-// that Harmony's patches always run.
+// Stand-in for the game's classes that the plug-in patches and reads; the patched methods are not
+// inlined, so that Harmony's patches run.
 using System;
 using System.Runtime.CompilerServices;
 using GameNetcodeStuff;

@@ -1,5 +1,5 @@
-// Stand-in for the Unity engine's input system (UnityEngine.InputSystem): an enabled action fires
-// performed when the control it is bound to is pressed through Press.
+// Stand-in for UnityEngine.InputSystem: Press fires performed on the enabled actions bound to the
+// control.
 using System;
 using System.Collections.Generic;
 

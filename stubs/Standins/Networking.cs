@@ -1,5 +1,5 @@
-// Stand-in for the Unity engine's UnityEngine.Networking: a request reads the file that its file:// URI
-// names, and the audio download handler decodes it as MP3 with NLayer.
+// Stand-in for UnityEngine.Networking: a request reads the file its file:// URI names; the audio
+// handler decodes MP3 with NLayer.
 using System;
 using System.IO;
 using NLayer;
@@ -21,7 +21,7 @@ namespace UnityEngine.Networking
 
         public string error { get; private set; }
 
-        // The file is read at once; the coroutine that waits for the operation resumes on the next frame.
+        // Reads the file at once; its waiting coroutine resumes on the next frame.
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
             try
