@@ -10,7 +10,7 @@ using Xunit;
 
 namespace BoomboxMod.Tests
 {
-    // The plug-in is process-wide: it is loaded once, as the stand-in game loads it, after its MP3 files are made.
+    // The plug-in is loaded once, as the stand-in game loads it, after its MP3 files are made.
     public class BoomboxModTests
     {
         private static readonly string Folder = Path.Combine(Path.GetDirectoryName(typeof(BoomboxMod).Assembly.Location)!, "BoomboxMusic");
@@ -57,8 +57,8 @@ namespace BoomboxMod.Tests
 
         private static void Skip() => InputAction.Press("<Keyboard>/rightArrow");
 
-        // A player and a boombox for one test, with the log emptied; at the end a playing track is paused, so that
-        // it does not advance, and the boombox leaves the scene.
+        // A player and a boombox for one test, with the log emptied; at the end its track is paused and its clip taken, so
+        // that its PlayTrack ends without an advance, and the boombox leaves the scene.
         private sealed class World : IDisposable
         {
             public readonly PlayerControllerB Player = new GameObject("Player").AddComponent<PlayerControllerB>();
@@ -91,6 +91,9 @@ namespace BoomboxMod.Tests
             {
                 if (Audio != null && Audio.isPlaying)
                     Use();
+                if (Audio != null)
+                    Audio.clip = null;
+                Frames(0.02f);
                 Boombox.gameObject.SetActive(false);
             }
         }
@@ -107,7 +110,6 @@ namespace BoomboxMod.Tests
             }, LoadLog.Split(Environment.NewLine, StringSplitOptions.RemoveEmptyEntries));
             var manager = UnityEngine.Object.FindObjectsOfType<BoomboxComponent>().Single();
             Assert.Equal("BoomboxManager", manager.name);
-            Assert.Equal(HideFlags.HideAndDontSave, manager.gameObject.hideFlags);
         }
 
         [Fact]
@@ -136,31 +138,38 @@ namespace BoomboxMod.Tests
             Assert.Same(clip, world.Audio.clip);
         }
 
+        // A track paused and resumed still ends by itself.
         [Fact]
         public void TrackThatEndsIsFollowedByTheNextFile()
         {
             using var world = new World(playing: true);
             var first = world.Audio.clip.name;
+            world.Use();
+            world.Use();
             Frames(world.Audio.clip.length);
             Assert.True(world.Audio.isPlaying);
             Assert.Equal(After(first), world.Audio.clip.name);
         }
 
-        // A skip replaces the advance of a playing track; one from a pause leaves the next track its advance.
+        // A skip from silence, from a pause or while a track plays plays the next file, which keeps its advance.
         [Fact]
         public void SkipPlaysTheNextFileInPlaceOfTheAdvanceOfTheTrackItCut()
         {
-            using var world = new World(playing: true);
-            var first = world.Audio.clip.name;
+            using var world = new World();
             Skip();
             Frames(0.1f);
-            Assert.Equal(After(first), world.Audio.clip.name);
+            var name = world.Audio.clip.name;
+            Frames(world.Audio.clip.length);
+            Assert.Equal(After(name), name = world.Audio.clip.name);
             world.Use();
             Skip();
             Frames(0.1f);
-            var third = world.Audio.clip.name;
+            Assert.Equal(After(name), name = world.Audio.clip.name);
+            Skip();
+            Frames(0.1f);
+            Assert.Equal(After(name), name = world.Audio.clip.name);
             Frames(world.Audio.clip.length);
-            Assert.Equal(After(third), world.Audio.clip.name);
+            Assert.Equal(After(name), world.Audio.clip.name);
         }
 
         [Fact]

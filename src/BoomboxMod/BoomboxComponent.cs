@@ -178,6 +178,8 @@ namespace BoomboxMod
 
                 audioSource.clip = clip;
                 audioSource.Play();
+                if (lastClip != null)
+                    Destroy(lastClip);
                 lastClip = clip;
 
                 BoomboxMod.isPaused = false;
@@ -185,14 +187,14 @@ namespace BoomboxMod
                 // coroutine while it waits for the track to end.
                 activeTrackRoutine = null;  // Reset the tracked routine
 
-                // Wait until the track ends or is interrupted
-                yield return new WaitWhile(() => audioSource.isPlaying);
+                // Wait until the track ends or another clip replaces it; a paused track is waited on
+                yield return new WaitWhile(() => audioSource.clip == clip && (audioSource.isPlaying || BoomboxMod.isPaused));
 
-                // Only play next track if paused state was not set by the drop or pause actions
-                if (!BoomboxMod.isPaused && !wasSkipped)
+                // Only play next track if paused state was not set by the drop or pause actions, and the clip is still this one
+                if (!BoomboxMod.isPaused && !wasSkipped && audioSource.clip == clip)
                 {
                     audioSource.Stop(); // Optional: Make sure the track ends before loading next track
-                    yield return instance.StartCoroutine(PlayNextTrack(audioSource));
+                    yield return activeTrackRoutine = instance.StartCoroutine(PlayNextTrack(audioSource));
                 }
 
                 // Cleared after each wait, so a skip suppresses only the one automatic advance
@@ -235,7 +237,7 @@ namespace BoomboxMod
                     }
                     else
                     {
-                        BoomboxComponent.instance.StartCoroutine(PlayNextTrack(audioSource));
+                        activeTrackRoutine = BoomboxComponent.instance.StartCoroutine(PlayNextTrack(audioSource));
                     }
                 }
                 // Returning false keeps the game's own boombox music from starting on top of this

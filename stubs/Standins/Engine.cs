@@ -1,5 +1,5 @@
-// Stand-in for the Unity engine (UnityEngine): objects and components in one scene, coroutines run
-// frame by frame on game time, and an AudioSource that keeps its position on that clock.
+// Stand-in for the Unity engine (UnityEngine): one scene of objects, coroutines run frame by frame on
+// game time, and audio that keeps its position on that clock.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -29,6 +29,11 @@ namespace UnityEngine
         {
         }
 
+        // Nothing to free: the runtime collects the object once nothing refers to it.
+        public static void Destroy(Object obj)
+        {
+        }
+
         public static T[] FindObjectsOfType<T>() where T : Object =>
             GameObject.scene.Where(o => o.activeInHierarchy).SelectMany(o => o.components).OfType<T>().ToArray();
     }
@@ -48,7 +53,7 @@ namespace UnityEngine
 
         public void SetActive(bool value) => activeInHierarchy = value;
 
-        // Calls the component's Awake, as the engine does when a component is added.
+        // Calls the component's Awake, as the engine does.
         public T AddComponent<T>() where T : Component, new()
         {
             var component = new T { gameObject = this, name = name };
@@ -62,7 +67,7 @@ namespace UnityEngine
     {
         public GameObject gameObject { get; internal set; }
 
-        // The stand-in has no parent objects: the component's own object is searched.
+        // No parent objects here: the component's own object is searched.
         public T GetComponentInParent<T>() => gameObject.components.OfType<T>().FirstOrDefault();
     }
 
@@ -109,7 +114,7 @@ namespace UnityEngine
             running.Remove(this);
         }
 
-        // Runs up to the next yield; a yielded IEnumerator runs nested inside this coroutine.
+        // Runs to the next yield; a yielded IEnumerator runs nested.
         private void Step()
         {
             while (!done)
@@ -140,7 +145,7 @@ namespace UnityEngine
             }
         }
 
-        // Stand-in only: one frame of game time passes, and the coroutines whose wait is over resume.
+        // Stand-in only: one frame passes; coroutines whose wait is over resume.
         public static void RunFrame(float deltaTime)
         {
             Time.time += deltaTime;
