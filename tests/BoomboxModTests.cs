@@ -89,10 +89,12 @@ namespace BoomboxMod.Tests
 
             public void Dispose()
             {
-                if (Audio != null && Audio.isPlaying)
-                    Use();
                 if (Audio != null)
+                {
+                    if (Audio.isPlaying)
+                        Use();
                     Audio.clip = null;
+                }
                 Frames(0.02f);
                 Boombox.gameObject.SetActive(false);
             }
